@@ -240,8 +240,12 @@ CREATE TABLE [OPERATORLOGO] (
 );
 
 CREATE TABLE [Mode_Info] (
+    [Mode_ID] INTEGER NOT NULL,
     [Operator_ID] INTEGER,
     [Operation_Mode_Name] TEXT,
     [Mode_Image] BLOB,
-    PRIMARY KEY ([Operator_ID], [Operation_Mode_Name])
+    PRIMARY KEY ([Mode_ID])
 );
+
+-- Gives an operator's modes in Mode_ID order.
+CREATE INDEX [Mode_Info_Operator] ON [Mode_Info] ([Operator_ID], [Mode_ID]);

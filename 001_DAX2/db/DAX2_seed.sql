@@ -60,6 +60,6 @@ WITH d(i, b, m) AS (VALUES (1, 'Fentetia', 'Studio'), (2, 'Evritra', 'Travel'), 
 INSERT INTO [DEVICEDATA]
     SELECT d.i, 'peripheral' || d.i, d.b, d.m, o.Operator_Logo FROM d, [OPERATORLOGO] AS o;
 
-WITH m(n) AS (VALUES ('normal'), ('laptop'), ('lay_flat'), ('tablet'), ('stand'), ('tent'))
+WITH m(i, n) AS (VALUES (0, 'normal'), (1, 'laptop'), (2, 'lay_flat'), (3, 'tablet'), (4, 'stand'), (5, 'tent'))
 INSERT INTO [Mode_Info]
-    SELECT o.Id, m.n, o.Operator_Logo FROM m, [OPERATORLOGO] AS o;
+    SELECT m.i, o.Id, m.n, o.Operator_Logo FROM m, [OPERATORLOGO] AS o;

@@ -301,11 +301,15 @@ namespace DAX2
         [Column] public Binary Operator_Logo { get; set; }
     }
 
+    /// <summary>
+    /// An operator's device modes; Mode_ID keeps them in the order of Operation_Mode.
+    /// </summary>
     [Table(Name = "Mode_Info")]
     public class Mode_Info
     {
-        [Column(IsPrimaryKey = true)] public int? Operator_ID { get; set; }
-        [Column(IsPrimaryKey = true)] public string Operation_Mode_Name { get; set; }
+        [Column(IsPrimaryKey = true)] public int Mode_ID { get; set; }
+        [Column] public int? Operator_ID { get; set; }
+        [Column] public string Operation_Mode_Name { get; set; }
         [Column] public Binary Mode_Image { get; set; }
     }
 }
