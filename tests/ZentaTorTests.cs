@@ -1,0 +1,42 @@
+using System;
+using System.IO;
+using GalviVia;
+using Xunit;
+
+public class ZentaTorTests
+{
+    static void Run(string input)
+    {
+        TextReader stdin = Console.In;
+        Console.SetIn(new StringReader(input));
+        try
+        {
+            ZentaTor.Program.Main();
+        }
+        finally
+        {
+            Console.SetIn(stdin);
+        }
+    }
+
+    [Fact]
+    public void TypedLinesSetTheProfileAndTheEffect()
+    {
+        Run("SetFentetiaEnable1\nSetActiveProfile1\nSetActiveProfile1x2\nSetActiveProfile3 \n");
+        using (GalviViaManager api = Service.Connect(Service.ZentaTor))
+        {
+            Assert.True(api.FentetiaEnable);
+            Assert.Equal(3, api.ActiveProfile);
+        }
+
+        Run("SetActiveProfile1\nSetFentetiaEnable0\n");
+        using (GalviViaManager api = Service.Connect(Service.ZentaTor))
+        {
+            Assert.False(api.FentetiaEnable);
+            using (var key = Service.DaxKey())
+                Assert.Equal(1, key.GetValue("ActiveProfile"));
+            api.FentetiaEnable = true;
+            Assert.Equal(1, api.ActiveProfile);
+        }
+    }
+}
