@@ -34,9 +34,19 @@ static class Service
         return client;
     }
 
-    public static RegistryKey DaxKey()
+    // Under the service's registry lock, as another writer of Mono's file registry must be.
+    public static void SetDax(string name, int value)
     {
-        return Registry.LocalMachine.CreateSubKey("Software\\Fentetia\\DAX");
+        lock (RegMonitor.RegistryLock)
+            using (RegistryKey key = Registry.LocalMachine.CreateSubKey("Software\\Fentetia\\DAX"))
+                key.SetValue(name, value);
+    }
+
+    public static object GetDax(string name)
+    {
+        lock (RegMonitor.RegistryLock)
+            using (RegistryKey key = Registry.LocalMachine.OpenSubKey("Software\\Fentetia\\DAX"))
+                return key.GetValue(name);
     }
 
     /// <summary>Waits up to five seconds for the condition.</summary>

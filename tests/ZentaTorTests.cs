@@ -33,8 +33,7 @@ public class ZentaTorTests
         using (GalviViaManager api = Service.Connect(Service.ZentaTor))
         {
             Assert.False(api.FentetiaEnable);
-            using (var key = Service.DaxKey())
-                Assert.Equal(1, key.GetValue("ActiveProfile"));
+            Assert.Equal(1, Service.GetDax("ActiveProfile"));
             api.FentetiaEnable = true;
             Assert.Equal(1, api.ActiveProfile);
         }

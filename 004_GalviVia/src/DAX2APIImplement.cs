@@ -20,7 +20,7 @@ namespace GalviVia
 
         private static object singleObjLock = new object();
         private static Int64 _isDemoLockOn = 0;
-        private static object m_dbAndRegisterLocker = new object();
+        private static object m_dbAndRegisterLocker = RegMonitor.RegistryLock;
         private static UInt32 _lastSpatialAudioStatus = 0;
         private uint m_retryToEnumEndpointTimes = 0;
 

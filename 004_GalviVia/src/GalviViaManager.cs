@@ -202,6 +202,7 @@ namespace GalviVia
         /// </summary>
         public int GetTrackState()
         {
+            lock (RegMonitor.RegistryLock)
             using (RegistryKey key = Registry.LocalMachine.OpenSubKey("Software\\Fentetia\\DAX"))
             {
                 object value = key == null ? null : key.GetValue("HelpImprove");
@@ -211,9 +212,12 @@ namespace GalviVia
 
         public void SetTrackState(int state)
         {
-            using (RegistryKey key = Registry.LocalMachine.CreateSubKey("Software\\Fentetia\\DAX"))
-                key.SetValue("HelpImprove", state);
-            Analysis.UpdateAnalysisStatus();
+            lock (RegMonitor.RegistryLock)
+            {
+                using (RegistryKey key = Registry.LocalMachine.CreateSubKey("Software\\Fentetia\\DAX"))
+                    key.SetValue("HelpImprove", state);
+                Analysis.UpdateAnalysisStatus();
+            }
         }
 
         #endregion

@@ -1,7 +1,11 @@
 using System;
 using System.Linq;
 using System.Threading;
+using System.Runtime.CompilerServices;
 using Microsoft.Win32;
+
+// The tests write the registry under RegMonitor.RegistryLock, as the service does.
+[assembly: InternalsVisibleTo("Tests")]
 
 namespace GalviVia
 {
@@ -12,6 +16,13 @@ namespace GalviVia
     class RegMonitor : IDisposable
     {
         const int PollMilliseconds = 500;
+
+        /// <summary>
+        /// Held while a poll reads the key and its handler runs. Mono's file registry loses writes
+        /// made while another thread has the same key open, so the service writes the registry
+        /// under this lock too.
+        /// </summary>
+        internal static readonly object RegistryLock = new object();
 
         public event EventHandler RegKeyChanged;
 
@@ -45,13 +56,16 @@ namespace GalviVia
                 return;
             try
             {
-                string values = ReadValues();
-                if (values != snapshot)
+                lock (RegistryLock)
                 {
-                    snapshot = values;
-                    var handler = RegKeyChanged;
-                    if (handler != null)
-                        handler(this, EventArgs.Empty);
+                    string values = ReadValues();
+                    if (values != snapshot)
+                    {
+                        snapshot = values;
+                        var handler = RegKeyChanged;
+                        if (handler != null)
+                            handler(this, EventArgs.Empty);
+                    }
                 }
             }
             catch (Exception ex)
