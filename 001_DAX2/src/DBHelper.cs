@@ -433,7 +433,7 @@ namespace DAX2
         {
             lock (m_lock)
             {
-                Device_Endpoints ep = m_ctx.Device_Endpoints.FirstOrDefault(e => e.Endpoint_ID == endpointId);
+                Device_Endpoints ep = DBQueryUtility.m_getDeviceAllEndpointsFunc(m_ctx, SystemID).FirstOrDefault(e => e.Endpoint_ID == endpointId);
                 friendlyName = ep == null ? null : ep.Description;
                 formFactor = ep == null ? 0 : (uint)(ep.Form_Factor ?? 0);
             }
@@ -590,8 +590,9 @@ namespace DAX2
         }
 
         /// <summary>
-        /// Fills every parameter from the current rows. Enables that have a device and a profile
-        /// part are on only when both are; a missing array is given as an empty one.
+        /// Fills every parameter from the current rows but OutputMode, which the driver's control
+        /// resolves from its endpoint. Enables that have a device and a profile part are on only
+        /// when both are; a missing array is given as an empty one.
         /// </summary>
         public void GetTuningData(ref DAPParameters op)
         {
