@@ -239,7 +239,7 @@ namespace DAX2
         /// <summary>
         /// Headphones and headsets use the "headphone" rows, every other form factor "speaker".
         /// </summary>
-        public static string EndpointTypeOf(int? formFactor)
+        static string EndpointTypeOf(int? formFactor)
         {
             return formFactor == (int)EndpointFormFactor.Headphones || formFactor == (int)EndpointFormFactor.Headset ? "headphone" : "speaker";
         }

@@ -24,7 +24,7 @@ namespace DAX2
         static List<Endpoint> endpoints;
         static string defaultId;
 
-        public static string FilePath
+        static string FilePath
         {
             get
             {
