@@ -141,10 +141,15 @@ namespace DAX2
             this.callback = callback;
         }
 
-        public void SetValue(DAPParameters value)
+        static void CopyFields(DAPParameters from, DAPParameters to)
         {
             foreach (var field in typeof(DAPParameters).GetFields())
-                field.SetValue(this, field.GetValue(value));
+                field.SetValue(to, field.GetValue(from));
+        }
+
+        public void SetValue(DAPParameters value)
+        {
+            CopyFields(value, this);
         }
 
         public void ResolveOutputMode(EndpointFormFactor formFactor, uint channels)
@@ -239,8 +244,7 @@ namespace DAX2
             if (all || VirtualizerSurroundSpeakerAngle != o.VirtualizerSurroundSpeakerAngle) e.OnChangeVirtualizerSurroundSpeakerAngle(VirtualizerSurroundSpeakerAngle);
 
             DAPParameters cached = new DAPParameters();
-            foreach (var field in typeof(DAPParameters).GetFields())
-                field.SetValue(cached, field.GetValue(this));
+            CopyFields(this, cached);
             cached.AudioOptimizerBandsGains = (int[][])AudioOptimizerBandsGains.Clone();
             op = cached;
         }
