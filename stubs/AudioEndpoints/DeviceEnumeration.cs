@@ -106,7 +106,10 @@ namespace DAX2
         {
             Endpoint ep;
             lock (sync)
-                ep = Endpoints == null ? null : Add(line);
+            {
+                Endpoints.Count();  // loads endpoints.txt first
+                ep = Add(line);
+            }
             Notify(c => c.OnDeviceAdded(ep.Id));
             Notify(c => c.OnDeviceStateChanged(ep.Id, ep.State));
             if (defaultId == ep.Id)
