@@ -2197,10 +2197,13 @@ namespace GalviVia
                     return 0;
             }
 
-            int deviceTuning = m_dbHelper.GetCurrentDeviceTuning().Intermediate_tuning_volume_modeler_enable.Value;
-            int profileTuning = m_dbHelper.GetCurrentProfileTuning().Intermediate_profile_volume_modeler_enable.Value;
+            int? deviceTuning = m_dbHelper.GetCurrentDeviceTuning().Intermediate_tuning_volume_modeler_enable;
+            int? profileTuning = m_dbHelper.GetCurrentProfileTuning().Intermediate_profile_volume_modeler_enable;
 
-            return (deviceTuning & profileTuning);
+            if (deviceTuning.HasValue && profileTuning.HasValue)
+                return (deviceTuning.Value & profileTuning.Value);
+            else
+                return 0;
         }
 
         public void SetVolumeModelerEnable(UInt32 id, int value, bool isIgnoreDeviceTuning = false)
