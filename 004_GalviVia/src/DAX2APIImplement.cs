@@ -474,7 +474,7 @@ namespace GalviVia
                 if (props == null)
                     return;
 
-                int dataSize = 48 + 4 * freq.Length + 4 * gains0.Length + 4 * gains1.Length + 4 * gains2.Length + 4 * gains3.Length + 4 * gains4.Length + 4 * gains5.Length + 4 * gains6.Length + 4 * gains7.Length + 4 * gains8.Length + 4 * gains9.Length;
+                int dataSize = 48 + 4 * freq.Length + 4 * gains0.Length + 4 * gains1.Length + 4 * gains2.Length + 4 * gains3.Length + 4 * gains4.Length + 4 * gains5.Length + 4 * gains6.Length + 4 * gains7.Length + 4 * (gains8 == null ? 0 : gains8.Length) + 4 * (gains9 == null ? 0 : gains9.Length);
                 IntPtr buffer = Marshal.AllocHGlobal(dataSize);
                 IntPtr ptr = buffer;
                 ptr = CopyUint(bands, ptr);
