@@ -24,7 +24,7 @@ namespace GalviVia
         private static UInt32 _lastSpatialAudioStatus = 0;
         private uint m_retryToEnumEndpointTimes = 0;
 
-        IDeviceEnumeration IDevE = new DAX2.DeviceEnumeration() as IDeviceEnumeration;
+        IDeviceEnumeration deviceEnumerator = new DAX2.DeviceEnumeration() as IDeviceEnumeration;
         Dictionary<uint, ClientInfo> clientList = new Dictionary<uint, ClientInfo>();
         uint nextClientId = 1;
         DateTime _lastTrackSetGEQ = DateTime.Now;
@@ -3116,11 +3116,11 @@ namespace GalviVia
         {
             // Enumerate Endpoint with IMMDeviceEnumerator
             IMMDeviceCollection devices;
-            Marshal.ThrowExceptionForHR(IDevE.EnumAudioEndpoints(DataFlow.eRender, DeviceState.DEVICE_STATEMASK_ALL, out devices));
+            Marshal.ThrowExceptionForHR(deviceEnumerator.EnumAudioEndpoints(DataFlow.eRender, DeviceState.DEVICE_STATEMASK_ALL, out devices));
 
-            int d = 0;
-            Marshal.ThrowExceptionForHR(devices.GetCount(out d));
-            for (int i = 0; i < d; ++i)
+            int count = 0;
+            Marshal.ThrowExceptionForHR(devices.GetCount(out count));
+            for (int i = 0; i < count; ++i)
             {
                 IMMDevice device;
                 Marshal.ThrowExceptionForHR(devices.Item(i, out device));
@@ -3261,7 +3261,7 @@ namespace GalviVia
         {
             string sGuid = null;
             IMMDevice device;
-            int hr = IDevE.GetDefaultAudioEndpoint(DataFlow.eRender, role, out device);
+            int hr = deviceEnumerator.GetDefaultAudioEndpoint(DataFlow.eRender, role, out device);
             if (hr == 0)
             {
                 IPropertyStore properties;
@@ -3416,13 +3416,13 @@ namespace GalviVia
                 return;
             }
 
-            int af = -1;
-            String av = null;
-            uint bd = (uint)EndpointFormFactor.Headphones;
-            bool bv = false;
-            bool be = false;
-            GetEndpointInfo(0xFFFFFFFF, maxActiveEndpointIndex, out af, out av, out bd, out bv, out be);
-            if (bd != (uint)EndpointFormFactor.Headphones)
+            int endpointId = -1;
+            String friendlyName = null;
+            uint formFactor = (uint)EndpointFormFactor.Headphones;
+            bool offloaded = false;
+            bool defaultDevice = false;
+            GetEndpointInfo(0xFFFFFFFF, maxActiveEndpointIndex, out endpointId, out friendlyName, out formFactor, out offloaded, out defaultDevice);
+            if (formFactor != (uint)EndpointFormFactor.Headphones)
             {
                 // Current endpoint is not a headphone
                 Analysis.TrackExclusiveStop("Accessory");
@@ -3531,7 +3531,7 @@ namespace GalviVia
 
                 string endpointGuid = null;
                 IMMDevice dev = null;
-                if (IDevE.GetDevice(pDeviceId, out dev) == 0)
+                if (deviceEnumerator.GetDevice(pDeviceId, out dev) == 0)
                 {
                     IPropertyStore props;
                     if (dev.OpenPropertyStore(0, out props) == 0)
@@ -3591,7 +3591,7 @@ namespace GalviVia
                 string observedGuid = null;
 
                 IMMDevice device;
-                if (IDevE.GetDevice(pDeviceId, out device) == 0)
+                if (deviceEnumerator.GetDevice(pDeviceId, out device) == 0)
                 {
                     index = RegisterDAXInstalledEndpoints(device);
 
@@ -3637,7 +3637,7 @@ namespace GalviVia
                         uint formFactorOverride = 0;
                         string endpointGuid = null;
                         IMMDevice dev = null;
-                        if (IDevE.GetDevice(pDeviceId, out dev) == 0)
+                        if (deviceEnumerator.GetDevice(pDeviceId, out dev) == 0)
                         {
                             IPropertyStore props;
                             dev.OpenPropertyStore(0, out props);
@@ -3711,10 +3711,10 @@ namespace GalviVia
             lock (singleObjLock)
             {
                 Thread.Sleep(100);
-                UInt32 va = GetDevSpatialAudioStatus();
-                if (va != _lastSpatialAudioStatus)
+                UInt32 status = GetDevSpatialAudioStatus();
+                if (status != _lastSpatialAudioStatus)
                 {
-                    _lastSpatialAudioStatus = va;
+                    _lastSpatialAudioStatus = status;
                     FireCallback_Spatial(-1, 0xFFFFFFFF, e => e.OnSpatialAudioStatusChanged((Int32)_lastSpatialAudioStatus));
                 }
             }
@@ -3723,11 +3723,11 @@ namespace GalviVia
         private Boolean IsAnyDevSupportSpatialAudio()
         {
             IMMDeviceCollection devices;
-            Marshal.ThrowExceptionForHR(IDevE.EnumAudioEndpoints(DataFlow.eRender, DeviceState.DEVICE_STATEMASK_ALL, out devices));
+            Marshal.ThrowExceptionForHR(deviceEnumerator.EnumAudioEndpoints(DataFlow.eRender, DeviceState.DEVICE_STATEMASK_ALL, out devices));
 
-            int dnum = 0;
-            Marshal.ThrowExceptionForHR(devices.GetCount(out dnum));
-            for (int i = 0; i < dnum; ++i)
+            int count = 0;
+            Marshal.ThrowExceptionForHR(devices.GetCount(out count));
+            for (int i = 0; i < count; ++i)
             {
                 IMMDevice theDevice;
                 Marshal.ThrowExceptionForHR(devices.Item(i, out theDevice));
@@ -3746,7 +3746,7 @@ namespace GalviVia
             if (dev == null)
             {
                 IMMDevice theDevice;
-                IDevE.GetDefaultAudioEndpoint(DataFlow.eRender, Role.eMultimedia, out theDevice);
+                deviceEnumerator.GetDefaultAudioEndpoint(DataFlow.eRender, Role.eMultimedia, out theDevice);
                 if (theDevice == null)
                 {
                     return IsAnyDevSupportSpatialAudio();
@@ -3756,8 +3756,8 @@ namespace GalviVia
             }
 
             Object interfacePtr;
-            Guid skuid = typeof(ISpatialAudioClient).GUID;
-            int hr = dev.Activate(ref skuid, 1, IntPtr.Zero, out interfacePtr);
+            Guid iid = typeof(ISpatialAudioClient).GUID;
+            int hr = dev.Activate(ref iid, 1, IntPtr.Zero, out interfacePtr);
 
             bool isSupportSa = (hr == 0 && interfacePtr as ISpatialAudioClient != null);
 
@@ -3769,7 +3769,7 @@ namespace GalviVia
             if (dev == null)
             {
                 IMMDevice theDevice;
-                int defaultHr = IDevE.GetDefaultAudioEndpoint(DataFlow.eRender, Role.eMultimedia, out theDevice);
+                int defaultHr = deviceEnumerator.GetDefaultAudioEndpoint(DataFlow.eRender, Role.eMultimedia, out theDevice);
                 if (defaultHr != 0)
                     return 0;
 
@@ -3777,8 +3777,8 @@ namespace GalviVia
             }
 
             Object interfacePtr;
-            Guid skuid = typeof(ISpatialAudioClient).GUID;
-            dev.Activate(ref skuid, 1, IntPtr.Zero, out interfacePtr);
+            Guid iid = typeof(ISpatialAudioClient).GUID;
+            dev.Activate(ref iid, 1, IntPtr.Zero, out interfacePtr);
 
             if (!(interfacePtr is ISpatialAudioClient))
             {
@@ -3798,22 +3798,22 @@ namespace GalviVia
 
                 var propVariant = new PropVariant();
                 propVariant.vt = VarEnum.VT_CLSID;
-                var _subType = Marshal.AllocCoTaskMem(200);
-                Marshal.StructureToPtr(subType, _subType, false);
+                var subTypePtr = Marshal.AllocCoTaskMem(200);
+                Marshal.StructureToPtr(subType, subTypePtr, false);
 
-                propVariant.pointerValue = _subType;
-                var _propVariant = Marshal.AllocCoTaskMem(300);
-                Marshal.StructureToPtr(propVariant, _propVariant, false);
+                propVariant.pointerValue = subTypePtr;
+                var propVariantPtr = Marshal.AllocCoTaskMem(300);
+                Marshal.StructureToPtr(propVariant, propVariantPtr, false);
 
                 Guid SPAUDIOSTREAM_SUPPORTEDSTREAM_SYSTEM = new Guid("BBC9C907-48D5-4A2E-A0C7-F7F0D67C1FB1");
-                hr = spatialAudioClient.IsSpatialAudioStreamAvailable(ref SPAUDIOSTREAM_SUPPORTEDSTREAM_SYSTEM, _propVariant);
+                hr = spatialAudioClient.IsSpatialAudioStreamAvailable(ref SPAUDIOSTREAM_SUPPORTEDSTREAM_SYSTEM, propVariantPtr);
                 if (hr == 0)
                 {
                     systemFlagAsDEE = 2;
                 }
 
-                Marshal.FreeCoTaskMem(_subType);
-                Marshal.FreeCoTaskMem(_propVariant);
+                Marshal.FreeCoTaskMem(subTypePtr);
+                Marshal.FreeCoTaskMem(propVariantPtr);
             }
             else
             {
@@ -3837,12 +3837,12 @@ namespace GalviVia
 
         public void initDeviceDetect()
         {
-            IDevE.RegisterEndpointNotificationCallback(this);
+            deviceEnumerator.RegisterEndpointNotificationCallback(this);
         }
 
         public void deinitDeviceDetect()
         {
-            IDevE.UnregisterEndpointNotificationCallback(this);
+            deviceEnumerator.UnregisterEndpointNotificationCallback(this);
         }
 
         #endregion
