@@ -1507,7 +1507,7 @@ namespace GalviVia
             if (GetActiveProfile() == value)
                 return;
 
-            if (value == 0x5)
+            if (value == (int)ProfileIndex.Dynamic)
             {
                 AssertCapabilities("media_intelligence");
             }
@@ -4025,7 +4025,7 @@ namespace GalviVia
                     object valEnable = hklm.GetValue("FentetiaEnable");
                     if ( (valProfile != null) && (valEnable != null) )
                     {
-                        profile = ((int)valEnable == 0) ? 6 : (int)valProfile;
+                        profile = ((int)valEnable == 0) ? (int)ProfileIndex.Off : (int)valProfile;
                         return true;
                     }
                 }
