@@ -19,8 +19,6 @@ namespace ZentaTor
         /// </summary>
         public Action GetCommand(string text)
         {
-            Action ac = null;
-
             if (string.IsNullOrEmpty(text)) 
             { 
                 return null; 
@@ -44,12 +42,8 @@ namespace ZentaTor
                     break;
 
                 case "SetFentetiaEnable":
-                    if (ac == null)
-                    {
-                        // Only exactly "1" enables; "01" or "2" disables.
-                        ac = () => { _api.FentetiaEnable = (result[1] == "1"); };
-                    }
-                    command = ac;
+                    // Only exactly "1" enables; "01" or "2" disables.
+                    command = () => { _api.FentetiaEnable = (result[1] == "1"); };
                     break;
 
                 default:
