@@ -5,7 +5,7 @@ using GalviVia;
 using Xunit;
 
 /// <summary>
-/// The rules that the service's jobs rest on: who may change what, when, and within which ranges.
+/// The rules that the service rests on: who may change what, when, and within which ranges.
 /// </summary>
 public class GalviViaRulesTests
 {
